@@ -135,8 +135,8 @@ namespace UnityEngine {
       foreach (var c in go.components) {
         text.Append("\n  " + c.GetType().Name + ":");
         var rt = c as RectTransform;
-        if (rt != null) {
-          text.Append(" sizeDelta=" + rt.sizeDelta);
+        if (c is Transform) {
+          text.Append(rt != null ? " sizeDelta=" + rt.sizeDelta : "");
           continue;
         }
         foreach (var member in c.GetType().GetMembers(BindingFlags.Public | BindingFlags.Instance)) {
@@ -165,7 +165,7 @@ namespace UnityEngine {
     }
 
     static string ValueOf(Component c, MemberInfo member) {
-      if (member.DeclaringType == typeof(Object) || member.DeclaringType == typeof(Component)) {
+      if (member.DeclaringType == typeof(Object) || member.DeclaringType == typeof(Component) || member.Name == "isActiveAndEnabled") {
         return null;
       }
       object value;
