@@ -18,6 +18,15 @@ public class RulesTests {
         data.completedLevels = level;
         Assert.True(data.IsDogUnlocked(dog));
       }
+      for (int level = 1; level <= DoghouseData.TotalLevels; level++) {
+        var named = data.DogUnlockedOnLevel(level);
+        if (named != null) { // the dog it names is the one that this level unlocks
+          data.completedLevels = level - 1;
+          Assert.False(data.IsDogUnlocked(named.Value));
+          data.completedLevels = level;
+          Assert.True(data.IsDogUnlocked(named.Value));
+        }
+      }
       foreach (var (toy, level) in toys) {
         data.completedLevels = level - 1;
         Assert.False(data.IsToyUnlocked(toy));

@@ -129,7 +129,7 @@ public class DoghouseData {
       case 15:
         return Dog.Type.Poodle;
       case 21:
-        return Dog.Type.Original;
+        return Dog.Type.Pug;
       case 27:
         return Dog.Type.SaintBernard;
       case 33:
