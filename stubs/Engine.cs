@@ -133,12 +133,12 @@ namespace UnityEngine {
       text.Append(go.name + ": " + (go.activeInHierarchy ? "active" : "inactive") + ", position " + t.position
         + ", rotation " + t.rotation + ", scale " + t.localScale);
       foreach (var c in go.components) {
-        text.Append("\n  " + c.GetType().Name + ":");
         var rt = c as RectTransform;
         if (c is Transform) {
-          text.Append(rt != null ? " sizeDelta=" + rt.sizeDelta : "");
+          text.Append(rt != null ? "\n  RectTransform: sizeDelta=" + rt.sizeDelta : "");
           continue;
         }
+        text.Append("\n  " + c.GetType().Name + ":");
         foreach (var member in c.GetType().GetMembers(BindingFlags.Public | BindingFlags.Instance)) {
           var value = ValueOf(c, member);
           if (value != null) {
@@ -148,6 +148,7 @@ namespace UnityEngine {
         var animator = c as Animator;
         if (animator != null) {
           text.Append(" state=" + string.Join("|", animator.states.Select((s) => s.name)));
+          text.Append(animator.runtimeAnimatorController ? " controller=" + animator.runtimeAnimatorController.name : "");
           foreach (var pair in animator.bools) {
             text.Append(" " + pair.Key + "=" + pair.Value);
           }
