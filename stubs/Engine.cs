@@ -224,9 +224,6 @@ namespace UnityEngine {
       if (pointer != null) {
         foreach (var collider in ActiveComponents().OfType<Collider2D>().ToList()) {
           bool over = collider.enabled && collider.OverlapPoint(pointer.Value);
-          if (over && !collider.mouseOver) {
-            SendMessage(collider.gameObject, "OnMouseEnter");
-          }
           if (over) {
             SendMessage(collider.gameObject, "OnMouseOver");
           } else if (collider.mouseOver) {
@@ -269,9 +266,6 @@ namespace UnityEngine {
           if (co.waited + 0.00001f < co.waitSeconds) {
             continue;
           }
-        }
-        if (co.waitOperation != null && !co.waitOperation.isDone) {
-          continue;
         }
         Step(co);
       }
@@ -334,10 +328,6 @@ namespace UnityEngine {
 
     internal static string SceneName(int index) {
       return index >= 0 && index < scenes.Count ? scenes[index].name : null;
-    }
-
-    internal static int SceneCount {
-      get { return scenes.Count; }
     }
 
     // ---------------------------------------------------------------- objects
@@ -620,7 +610,6 @@ namespace UnityEngine {
 
     static bool Step(Coroutine co) {
       co.waitSeconds = co.waited = 0;
-      co.waitOperation = null;
       if (!co.routine.MoveNext()) {
         coroutines.Remove(co);
         return false;
@@ -629,7 +618,6 @@ namespace UnityEngine {
       if (wait != null) {
         co.waitSeconds = wait.seconds;
       }
-      co.waitOperation = co.routine.Current as AsyncOperation;
       return true;
     }
   }

@@ -13,10 +13,8 @@ namespace UnityEngine {
 
     public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
     public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-    public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
     public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
     public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
-    public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
     public static bool operator ==(Vector2 a, Vector2 b) { return a.x == b.x && a.y == b.y; }
     public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
     public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
@@ -34,7 +32,6 @@ namespace UnityEngine {
     public Vector3(float x, float y) { this.x = x; this.y = y; this.z = 0; }
 
     public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
-    public static Vector3 one { get { return new Vector3(1, 1, 1); } }
     public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
     public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 
@@ -45,10 +42,7 @@ namespace UnityEngine {
 
     public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
     public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-    public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
     public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-    public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-    public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
     public static bool operator ==(Vector3 a, Vector3 b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
     public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 
@@ -107,7 +101,6 @@ namespace UnityEngine {
     public float r, g, b, a;
 
     public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-    public Color(float r, float g, float b) : this(r, g, b, 1) { }
 
     public static Color white { get { return new Color(1, 1, 1, 1); } }
 
@@ -120,9 +113,7 @@ namespace UnityEngine {
     public const float PI = (float)Math.PI;
 
     public static float Abs(float f) { return Math.Abs(f); }
-    public static int Abs(int i) { return Math.Abs(i); }
     public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
-    public static int Clamp(int value, int min, int max) { return value < min ? min : (value > max ? max : value); }
     public static float Clamp01(float value) { return Clamp(value, 0, 1); }
     public static float Floor(float f) { return (float)Math.Floor(f); }
     public static float Ceil(float f) { return (float)Math.Ceiling(f); }

@@ -384,7 +384,6 @@ namespace UnityEngine {
     internal int startFrame;
     internal float waitSeconds;
     internal float waited;
-    internal AsyncOperation waitOperation;
   }
 
   [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
