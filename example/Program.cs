@@ -142,19 +142,11 @@ public class Player {
   }
 
   static int Int(string s) {
-    int value;
-    if (!int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out value)) {
-      throw new FormatException("not a number: " + s);
-    }
-    return value;
+    return int.Parse(s, CultureInfo.InvariantCulture);
   }
 
   static float Float(string s) {
-    float value;
-    if (!float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value)) {
-      throw new FormatException("not a number: " + s);
-    }
-    return value;
+    return float.Parse(s, CultureInfo.InvariantCulture);
   }
 
   static Vector2 Point(string[] words) {
