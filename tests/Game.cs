@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -33,6 +34,11 @@ public sealed class Game : IDisposable {
 
   public string PrefsPath {
     get { return prefsPath; }
+  }
+
+  // What the output's lines that start with prefix say after it.
+  public static string[] Lines(string output, string prefix) {
+    return output.Split('\n').Where((l) => l.StartsWith(prefix)).Select((l) => l.Substring(prefix.Length).Trim()).ToArray();
   }
 
   public static T Find<T>(string name) {

@@ -5,10 +5,6 @@ using Xunit;
 // The jobs of the game itself, run as the example runs them on levels that have their thing.
 public class LevelJobsTests {
 
-  static string[] Lines(string output, string prefix) {
-    return output.Split('\n').Where((l) => l.StartsWith(prefix)).Select((l) => l.Substring(prefix.Length).Trim()).ToArray();
-  }
-
   static Level Level {
     get { return Object.FindObjectOfType<Level>(); }
   }
@@ -29,13 +25,13 @@ public class LevelJobsTests {
       Assert.Same(start, Level.Toy.InSquare);
       Assert.Single(Object.FindObjectsOfType<Gate>());
       Assert.Equal(new Vector3(2.5f, 5.733333f, 0), Engine.Find("tutorialPowerline(Clone)").transform.position);
-      Assert.Equal(new[] { "ingameMusic", "sfxAmbienceRain" }, Lines(output, "play:"));
+      Assert.Equal(new[] { "ingameMusic", "sfxAmbienceRain" }, Game.Lines(output, "play:"));
       Assert.NotNull(Engine.Find("Sky/graphic/rain199"));
       Assert.Equal("rain", Game.Find<SpriteRenderer>("Sky/graphic").sprite.name);
 
       output = LoadLevel(game, 11);
       Assert.Single(Object.FindObjectsOfType<Lift>());
-      Assert.Equal(new[] { "sfxAmbienceRain" }, Lines(output, "stop:"));
+      Assert.Equal(new[] { "sfxAmbienceRain" }, Game.Lines(output, "stop:"));
       Assert.Equal("sunset", Game.Find<SpriteRenderer>("Sky/graphic").sprite.name);
       Assert.Null(Engine.Find("tutorialPowerline(Clone)"));
 
@@ -59,7 +55,7 @@ public class LevelJobsTests {
       Assert.True(Level.Dog.InSquare.Tile.IsFinish);
       Assert.True(Level.Toy.IsHeldByDog());
       Assert.True(Level.Completed);
-      Assert.Contains("sfxBoneOrStick", Lines(output, "sound:"));
+      Assert.Contains("sfxBoneOrStick", Game.Lines(output, "sound:"));
     }
   }
 
@@ -89,7 +85,7 @@ public class LevelJobsTests {
       var output = game.Run("wait 30\ndown 1.5 4.5\nmove 2.5 4.5\nmove 3.5 4.5\nup\nwait 30");
       Assert.Equal(3, weight.GridX);
       Assert.Equal(3, weight.GridY);
-      Assert.Contains("sfxWeightDrop", Lines(output, "sound:"));
+      Assert.Contains("sfxWeightDrop", Game.Lines(output, "sound:"));
 
       game.Run("down 1.5 3.5\nup");
       Assert.NotNull(Engine.Find("Cross(Clone)"));
@@ -108,7 +104,7 @@ public class LevelJobsTests {
       Assert.False(Level.Dog.InSquare.Tile.IsFinish);
       var output = game.Run("down 2.5 5.5\nmove 3.5 5.5\nup\nwait 300");
       Assert.False(gate.IsBlockedByGate);
-      Assert.Contains("sfxBeep", Lines(output, "sound:"));
+      Assert.Contains("sfxBeep", Game.Lines(output, "sound:"));
       Assert.True(Level.Dog.InSquare.Tile.IsFinish);
     }
   }
@@ -122,7 +118,7 @@ public class LevelJobsTests {
       Assert.Equal(3, cat.InSquare.GridX());
       var output = game.Run("down 5.5 3.5\nmove 4.5 3.5\nmove 3.5 3.5\nmove 2.5 3.5\nup\nwait 150"); // and the dog's
       Assert.Equal(1, cat.InSquare.GridX());
-      Assert.Contains("sfxCatHiss", Lines(output, "sound:"));
+      Assert.Contains("sfxCatHiss", Game.Lines(output, "sound:"));
       Assert.True(cat.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Cat_Hiss"));
       game.Run("down 0.83 2.2\nmove 4.5 2.3\nup\nwait 300");
       Assert.True(Level.Toy.InSquare.Tile.IsFinish);
@@ -150,27 +146,27 @@ public class LevelJobsTests {
   public void CompletingALevelGoesOnOrUnlocksFirst() {
     using (var game = new Game()) {
       var output = game.Run(LevelsTests.Solution(1) + "\nwait 60");
-      Assert.Equal(new[] { "Game", "Game" }, Lines(output, "scene:"));
+      Assert.Equal(new[] { "Game", "Game" }, Game.Lines(output, "scene:"));
       Assert.Equal(2, Global.Data.levelNumber);
     }
     using (var game = new Game()) {
       SocialManager.Init();
       var output = game.Run(LevelsTests.Solution(3) + "\nwait 120");
-      Assert.Contains("sfxGong", Lines(output, "sound:"));
+      Assert.Contains("sfxGong", Game.Lines(output, "sound:"));
       Assert.True(Engine.Find("Level Complete Menu").activeSelf);
       Assert.Equal("animsDobermann", Game.Find<Animator>("Unlock Effect/Dog").runtimeAnimatorController.name);
-      Assert.Equal(new[] { "doghouse_unlocked_dobermann 100" }, Lines(game.Run("click Pause\nclick Achievements"), "achievements:"));
+      Assert.Equal(new[] { "doghouse_unlocked_dobermann 100" }, Game.Lines(game.Run("click Pause\nclick Achievements"), "achievements:"));
       game.Run("click Close\nclick Level Complete Menu/Continue\nwait 40");
       Assert.Equal(4, Global.Data.levelNumber);
     }
     using (var game = new Game()) {
       game.Run(LevelsTests.Solution(6) + "\nwait 120");
       Assert.True(Game.Find<Animator>("Unlock Effect/Toy").GetCurrentAnimatorStateInfo(0).IsName("Ball_Big"));
-      Assert.Equal(new[] { "Level Select" }, Lines(game.Run("click Level Complete Menu/Back To Menu\nwait 40"), "scene:"));
+      Assert.Equal(new[] { "Level Select" }, Game.Lines(game.Run("click Level Complete Menu/Back To Menu\nwait 40"), "scene:"));
     }
     using (var game = new Game()) {
       var output = game.Run(LevelsTests.Solution(50) + "\nwait 60");
-      Assert.Equal("End", Lines(output, "scene:").Last());
+      Assert.Equal("End", Game.Lines(output, "scene:").Last());
       Assert.True(Global.Data.WasGameCompletedWithDog(Dog.Type.Original));
     }
   }

@@ -6,18 +6,14 @@ using Xunit;
 // The jobs of the menus and the screens around the game, run as the example runs them.
 public class MenuJobsTests {
 
-  static string[] Lines(string output, string prefix) {
-    return output.Split('\n').Where((l) => l.StartsWith(prefix)).Select((l) => l.Substring(prefix.Length).Trim()).ToArray();
-  }
-
   [Fact]
   public void StartUpLoadsTheIntroThroughATransition() {
     using (var game = new Game()) {
       var output = game.Run("wait 20");
-      Assert.Equal(new[] { "Loading" }, Lines(output, "scene:"));
+      Assert.Equal(new[] { "Loading" }, Game.Lines(output, "scene:"));
       output = game.Run("wait 60");
-      Assert.Equal(new[] { "sfxTransitionOut", "sfxTransitionIn" }, Lines(output, "sound:"));
-      Assert.Equal(new[] { "Ralnozo Intro" }, Lines(output, "scene:"));
+      Assert.Equal(new[] { "sfxTransitionOut", "sfxTransitionIn" }, Game.Lines(output, "sound:"));
+      Assert.Equal(new[] { "Ralnozo Intro" }, Game.Lines(output, "scene:"));
     }
   }
 
@@ -25,20 +21,20 @@ public class MenuJobsTests {
   public void IntroPlaysItsCuesThenGoesToTheTitle() {
     using (var game = new Game()) {
       var output = game.Run("load Ralnozo Intro\nwait 88");
-      Assert.Empty(Lines(output, "sound:"));
+      Assert.Empty(Game.Lines(output, "sound:"));
       output = game.Run("wait 1");
-      Assert.Equal(new[] { "sfxClick1" }, Lines(output, "sound:"));
+      Assert.Equal(new[] { "sfxClick1" }, Game.Lines(output, "sound:"));
       output += game.Run("wait 390");
-      Assert.Equal("sfxClick1", Lines(output, "sound:")[0]);
-      Assert.Equal(14, Lines(output, "sound:").Length);
-      Assert.Equal("sfxRalnozo", Lines(output, "sound:").Last());
-      Assert.Empty(Lines(output, "scene:"));
+      Assert.Equal("sfxClick1", Game.Lines(output, "sound:")[0]);
+      Assert.Equal(14, Game.Lines(output, "sound:").Length);
+      Assert.Equal("sfxRalnozo", Game.Lines(output, "sound:").Last());
+      Assert.Empty(Game.Lines(output, "scene:"));
       output = game.Run("wait 200");
-      Assert.Equal(new[] { "Title Screen" }, Lines(output, "scene:"));
+      Assert.Equal(new[] { "Title Screen" }, Game.Lines(output, "scene:"));
     }
     using (var game = new Game()) {
       var output = game.Run("load Ralnozo Intro\nwait 10\ndown 0 0\nwait 40");
-      Assert.Equal(new[] { "Ralnozo Intro", "Title Screen" }, Lines(output, "scene:"));
+      Assert.Equal(new[] { "Ralnozo Intro", "Title Screen" }, Game.Lines(output, "scene:"));
     }
   }
 
@@ -66,11 +62,11 @@ public class MenuJobsTests {
     using (var game = new Game()) {
       game.Run("pref CompletedLevels 3\nload Title Screen\npress Toy\nmove 1.9 0\nup");
       var output = game.Run("wait 60");
-      Assert.Contains("sfxBoneOrStick", Lines(output, "sound:"));
+      Assert.Contains("sfxBoneOrStick", Game.Lines(output, "sound:"));
       Assert.True(Game.Find<TitleDog>("dog5").HoldingBone); // the Dobermann; the Poodle beside it is locked
       output = game.Run("wait 100");
-      Assert.Contains("sfxDobermannBark", Lines(output, "sound:"));
-      Assert.Equal(new[] { "Level Select" }, Lines(output, "scene:"));
+      Assert.Contains("sfxDobermannBark", Game.Lines(output, "sound:"));
+      Assert.Equal(new[] { "Level Select" }, Game.Lines(output, "scene:"));
       Assert.Equal(Dog.Type.Dobermann, (Dog.Type)PlayerPrefs.GetInt("DogType"));
     }
   }
@@ -87,7 +83,7 @@ public class MenuJobsTests {
       game.Run("press Level Button 2\nup\nwait 120");
       Assert.Equal(0, Engine.Find("Level Button 2").transform.position.x, 3);
       var output = game.Run("press Level Button 2\nup\nwait 40");
-      Assert.Equal(new[] { "Game" }, Lines(output, "scene:"));
+      Assert.Equal(new[] { "Game" }, Game.Lines(output, "scene:"));
       Assert.Equal(2, Global.Data.levelNumber);
     }
   }
@@ -103,7 +99,7 @@ public class MenuJobsTests {
       Assert.Equal(2, dog.position.x, 2);
       Assert.True(Game.Find<TitleDog>("dog").HoldingBone);
       var output = game.Run("click Level Select/Credits\nwait 40\nclick Back\nwait 40\nclick Back\nwait 40");
-      Assert.Equal(new[] { "Credits", "Level Select", "Title Screen" }, Lines(output, "scene:"));
+      Assert.Equal(new[] { "Credits", "Level Select", "Title Screen" }, Game.Lines(output, "scene:"));
     }
   }
 
@@ -113,16 +109,16 @@ public class MenuJobsTests {
       game.Run("load Game\nwait 5\nclick Pause\nwait 1");
       Assert.True(Engine.Find("Cog Menu").activeInHierarchy);
       Assert.Equal(0, Time.timeScale);
-      Assert.Equal(new[] { "ingameMusic" }, Lines(game.Run("click Btn Music"), "stop:"));
+      Assert.Equal(new[] { "ingameMusic" }, Game.Lines(game.Run("click Btn Music"), "stop:"));
       Assert.Equal(0, PlayerPrefs.GetInt("MusicEnabled"));
-      Assert.Equal(new[] { "ingameMusic" }, Lines(game.Run("click Btn Music"), "play:"));
-      Assert.Equal(new[] { "sfxAmbienceNight" }, Lines(game.Run("click Btn Sound"), "stop:"));
+      Assert.Equal(new[] { "ingameMusic" }, Game.Lines(game.Run("click Btn Music"), "play:"));
+      Assert.Equal(new[] { "sfxAmbienceNight" }, Game.Lines(game.Run("click Btn Sound"), "stop:"));
       Assert.Equal(0, PlayerPrefs.GetInt("SfxEnabled"));
-      Assert.Equal(new[] { "sfxAmbienceNight" }, Lines(game.Run("click Btn Sound"), "play:"));
+      Assert.Equal(new[] { "sfxAmbienceNight" }, Game.Lines(game.Run("click Btn Sound"), "play:"));
       game.Run("click Achievements"); // signs in first
-      Assert.Equal(new[] { "none" }, Lines(game.Run("click Achievements"), "achievements:"));
-      Assert.Empty(Lines(game.Run("click More Ralnozo"), "url:"));
-      Assert.Single(Lines(game.Run("platform Android\nclick More Ralnozo"), "url:"));
+      Assert.Equal(new[] { "none" }, Game.Lines(game.Run("click Achievements"), "achievements:"));
+      Assert.Empty(Game.Lines(game.Run("click More Ralnozo"), "url:"));
+      Assert.Single(Game.Lines(game.Run("platform Android\nclick More Ralnozo"), "url:"));
       game.Run("click Close\nwait 1");
       Assert.False(Engine.Find("Cog Menu").activeInHierarchy);
       Assert.Equal(1, Time.timeScale);
@@ -133,11 +129,11 @@ public class MenuJobsTests {
   public void InGameMenusRestartAndLeaveTheLevel() {
     using (var game = new Game()) {
       game.Run("load Game\nwait 5");
-      Assert.Equal(new[] { "Game" }, Lines(game.Run("click Restart\nwait 40"), "scene:"));
-      Assert.Equal(new[] { "Title Screen" }, Lines(game.Run("click Pause\nclick Exit To Menu\nwait 40"), "scene:"));
+      Assert.Equal(new[] { "Game" }, Game.Lines(game.Run("click Restart\nwait 40"), "scene:"));
+      Assert.Equal(new[] { "Title Screen" }, Game.Lines(game.Run("click Pause\nclick Exit To Menu\nwait 40"), "scene:"));
       game.Run("load Game\nwait 5");
-      Assert.Equal(new[] { "Game" }, Lines(game.Run("click Pause Menu/Restart\nwait 40"), "scene:"));
-      Assert.Equal(new[] { "Level Select" }, Lines(game.Run("click Pause Menu/Back To Menu\nwait 40"), "scene:"));
+      Assert.Equal(new[] { "Game" }, Game.Lines(game.Run("click Pause Menu/Restart\nwait 40"), "scene:"));
+      Assert.Equal(new[] { "Level Select" }, Game.Lines(game.Run("click Pause Menu/Back To Menu\nwait 40"), "scene:"));
     }
   }
 
@@ -145,14 +141,14 @@ public class MenuJobsTests {
   public void CreditsSwitchSoundAndMusicWithTheirLabels() {
     using (var game = new Game()) {
       var output = game.Run("load Credits");
-      Assert.Equal(new[] { "titleMusic" }, Lines(output, "play:"));
+      Assert.Equal(new[] { "titleMusic" }, Game.Lines(output, "play:"));
       Assert.Equal("sfx enabled", Game.Find<UnityEngine.UI.Text>("Sfx Toggle/Text").text);
       game.Run("click Sfx Toggle");
       Assert.Equal("sfx disabled", Game.Find<UnityEngine.UI.Text>("Sfx Toggle/Text").text);
       Assert.Equal(0, PlayerPrefs.GetInt("SfxEnabled"));
-      Assert.Equal(new[] { "titleMusic" }, Lines(game.Run("click Music Toggle"), "stop:"));
+      Assert.Equal(new[] { "titleMusic" }, Game.Lines(game.Run("click Music Toggle"), "stop:"));
       Assert.Equal("music disabled", Game.Find<UnityEngine.UI.Text>("Music Toggle/Text").text);
-      Assert.Equal(new[] { "Level Select" }, Lines(game.Run("click Back\nwait 40"), "scene:"));
+      Assert.Equal(new[] { "Level Select" }, Game.Lines(game.Run("click Back\nwait 40"), "scene:"));
     }
   }
 
@@ -166,7 +162,7 @@ public class MenuJobsTests {
       Assert.Equal(0.5f, dogs[1].transform.position.x);
       var backgrounds = new[] { "night", "rain", "sunset" }.Count((b) => Engine.Find(b).activeSelf);
       Assert.Equal(1, backgrounds);
-      Assert.Equal(new[] { "Title Screen" }, Lines(game.Run("click Back\nwait 40"), "scene:"));
+      Assert.Equal(new[] { "Title Screen" }, Game.Lines(game.Run("click Back\nwait 40"), "scene:"));
     }
   }
 
@@ -176,7 +172,7 @@ public class MenuJobsTests {
       first.Run("load Credits\nclick Music Toggle");
       using (var second = new Game(first.PrefsPath)) {
         var output = second.Run("load Credits");
-        Assert.Empty(Lines(output, "play:"));
+        Assert.Empty(Game.Lines(output, "play:"));
         Assert.Equal("music disabled", Game.Find<UnityEngine.UI.Text>("Music Toggle/Text").text);
       }
     }
