@@ -183,7 +183,7 @@ public class Dog : MonoBehaviour {
 
         // override standard behavior when prev stopped for cat
         if(notWalking && !holdingToy && !onStairs) {
-            onStairsGoingDown = onStairsGoingUp = standardWalking = false;
+            onStairsGoingDown = onStairsGoingUp = standardWalking = walking = false;
             if(type == Type.Dobermann) {
                 alert = true;
             }
