@@ -184,7 +184,7 @@ public class Route
 		if (r.SolidEdges.left) return;
 
 		// add step to the right if floor, stairs up or lift
-		if (r.Stairs == TileSquare.StairsDirection.Up || (r.Stairs == TileSquare.StairsDirection.None && r.SolidEdges.bottom || reachableViaLift.ContainsKey(r)))
+		if (r.Stairs == TileSquare.StairsDirection.Up || (r.Stairs == TileSquare.StairsDirection.None && r.SolidEdges.bottom || !walkingOnly && reachableViaLift.ContainsKey(r)))
 		{
 			AddPossibleStepAndReverse(new RouteStep()
 			{
