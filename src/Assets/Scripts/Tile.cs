@@ -299,9 +299,9 @@ public class Tile : MonoBehaviour {
 			this.canSlideHorizontally, this.canSlideVertically, this.canRotate);
 
 		if (this.canSlideHorizontally && !this.canSlideVertically) {
-			this.level.DarkenGuide.ShowHorizontal(this.gridY, this.gridY);
+			this.level.DarkenGuide.ShowHorizontal(this.gridY + this.minLocalY, this.gridY + this.maxLocalY);
 		} else if (!this.canSlideHorizontally && this.canSlideVertically) {
-			this.level.DarkenGuide.ShowVertical(this.gridX, this.gridX);
+			this.level.DarkenGuide.ShowVertical(this.gridX + this.minLocalX, this.gridX + this.maxLocalX);
 		}
 	}
 
