@@ -318,7 +318,7 @@ public class Tile : MonoBehaviour {
 
 			if (Mathf.Abs(Mathf.RoundToInt(this.actualAngle - this.rotateStartAngle)) == 180) {
 				level.IncrementMoveCounter(2);
-			} else {
+			} else if (this.actualAngle != this.rotateStartAngle) {
 				level.IncrementMoveCounter(1);
 			}
 			this.level.ForceRecheck();
