@@ -75,6 +75,12 @@ public class DoghouseFont : MonoBehaviour {
         this.Redraw();
     }
 
+    protected void OnDestroy() {
+        if(this.mesh != null) {
+            Destroy(this.mesh);
+        }
+    }
+
     public void Redraw(bool assumeSameLayout = false) {
         if(this.EnsureEverythingIsReady() == true) {
             if(assumeSameLayout == false) {
@@ -258,7 +264,7 @@ public class DoghouseFont : MonoBehaviour {
                 break;
 
                 case AnimationStyle.MexicanWave: {
-                    int cycle = this.text.Length + 5;
+                    int cycle = (this.text == null ? 0 : this.text.Length) + 5;
                     int active = (this.animationTime / 4) % cycle;
                     for(int i=0; i<meshDataVertexPositions.Count; i++) {
                         int index = this.meshDataVertexCharacterIndices[i];
