@@ -30,7 +30,7 @@ public class Tile : MonoBehaviour {
 		int angle = 0;
 		while (type.EndsWith("*")) {
 			type = type.Substring(0, type.Length-1);
-			angle += Tile.SizePx;
+			angle += 90;
 		}
 		GameObject obj = new GameObject();
 		obj.name = "Tile (" + gridX + ", " + gridY + ")";
@@ -308,7 +308,7 @@ public class Tile : MonoBehaviour {
 	public void EndDragging () {
 		this.dragging = false;
 		if (this.canRotate) {
-			this.actualAngle = Mathf.RoundToInt((float)this.actualAngle / 90f) * Tile.SizePx;
+			this.actualAngle = Mathf.RoundToInt(this.actualAngle / 90f) * 90;
 			while (this.actualAngle < 0) {
 				this.actualAngle += 360;
 			}
@@ -621,7 +621,7 @@ public class TileSquare {
 		} else if (!this.SolidEdges.bottom && level.TileSystem.LiftAt(GridX(), GridY()) == null) { // don't go down a hole if you're pushing to go up a lift
 			localYPx = Tile.SizePx;
 		}
-		return 1f - ((float)localYPx / (float)Tile.SizePx);
+		return 1f - ((float)localYPx / Tile.SizePx);
 	}
 
 	public Directions SolidEdges {
