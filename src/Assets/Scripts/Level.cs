@@ -119,13 +119,13 @@ public class Level : MonoBehaviour {
 
     private void SetupTutorial() {
         if(Global.Data.levelNumber == 1) {
-            levelTutorial = Instantiate(Global.Sprites.tutorialBone, (Vector2)new Vector2(1, 3.8222222f), Quaternion.identity);
+            levelTutorial = Instantiate(Global.Sprites.tutorialBone, new Vector2(1, 3.8222222f), Quaternion.identity);
         } else if(Global.Data.levelNumber == 2) {
-            levelTutorial = Instantiate(Global.Sprites.tutorialTileFree, (Vector2)new Vector2(1, 3.8222222f), Quaternion.identity);
+            levelTutorial = Instantiate(Global.Sprites.tutorialTileFree, new Vector2(1, 3.8222222f), Quaternion.identity);
         } else if(Global.Data.levelNumber == 4) {
-            levelTutorial = Instantiate(Global.Sprites.tutorialTileHorz, (Vector2)new Vector2(1.5f, 4.822222f), Quaternion.identity);
+            levelTutorial = Instantiate(Global.Sprites.tutorialTileHorz, new Vector2(1.5f, 4.822222f), Quaternion.identity);
         } else if(Global.Data.levelNumber == 10) {
-            levelTutorial = Instantiate(Global.Sprites.tutorialPowerline, (Vector2)new Vector2(2.5f, 5.733333f), Quaternion.identity);
+            levelTutorial = Instantiate(Global.Sprites.tutorialPowerline, new Vector2(2.5f, 5.733333f), Quaternion.identity);
         }
     }
 

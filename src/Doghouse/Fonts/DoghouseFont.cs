@@ -184,18 +184,18 @@ public class DoghouseFont : MonoBehaviour {
             if(this.horizontalAlignment == TextAlignment.Left) {
                 x = 0;
             } else if(this.horizontalAlignment == TextAlignment.Center) {
-                x = (int)Mathf.RoundToInt(rectTransform.rect.width / 2.0f) - lineWidth / 2;
+                x = Mathf.RoundToInt(rectTransform.rect.width / 2.0f) - lineWidth / 2;
             } else {
-                x = (int)Mathf.RoundToInt(rectTransform.rect.width) - lineWidth;
+                x = Mathf.RoundToInt(rectTransform.rect.width) - lineWidth;
             }
             int blockHeight = lineCharacters.Length * fontLeading * this.scale + (fontHeight - fontLeading) * this.scale / 2;
             int y = -(lineIndex * fontLeading * this.scale) + (lineCharacters.Length - 1) * (fontLeading/2) * this.scale - (fontWidth * this.scale) / 2;
             if(this.verticalAlignment == VerticalAlignment.Bottom) {
                 y = y + blockHeight / 2;
             } else if(this.verticalAlignment == VerticalAlignment.Middle) {
-                y = y + (int)Mathf.RoundToInt(rectTransform.rect.height / 2.0f);
+                y = y + Mathf.RoundToInt(rectTransform.rect.height / 2.0f);
             } else {
-                y = y + (int)Mathf.RoundToInt(rectTransform.rect.height) - blockHeight / 2;
+                y = y + Mathf.RoundToInt(rectTransform.rect.height) - blockHeight / 2;
             }
             
 
@@ -244,7 +244,7 @@ public class DoghouseFont : MonoBehaviour {
         if(this.DoesAnimate() == true && Application.isPlaying == true) {
             meshDataVertexPositions = meshDataVertexPositions.ToList(); // Copy the list
             if(this.blinkTime != 0.0f) {
-                float blinkValue = ((float)this.animationTime / 60.0f) / this.blinkTime;
+                float blinkValue = (this.animationTime / 60.0f) / this.blinkTime;
                 blinkValue = blinkValue % 1.0f;
                 if(blinkValue >= 0.5f) {
                     for(int i=0; i<meshDataVertexPositions.Count; i++) {

@@ -46,7 +46,7 @@ public class LevelSelect : MonoBehaviour {
 		levelButtons.Add(firstButtonTrans.gameObject.GetComponent<LevelSelectButton>());
 
 		for (int levelNumber = 2; levelNumber <= LEVEL_BUTTONS; levelNumber++) {
-			GameObject button = Object.Instantiate(firstButtonTrans.gameObject, firstButtonTrans.parent) as GameObject;
+			GameObject button = Object.Instantiate(firstButtonTrans.gameObject, firstButtonTrans.parent);
 			button.name = "Level Button " + levelNumber;
 			levelButtons.Add(button.GetComponent<LevelSelectButton>());
 		}
