@@ -291,10 +291,10 @@ public class Route
 	private TileSquare ClosestReachable(TileSquare target)
 	{
 		TileSquare closest = from; // the start square is always reachable
-		int closestSquare;
+		int closestDistanceSquared;
 		int dx = closest.GridX() - target.GridX();
 		int dy = closest.GridY() - target.GridY();
-		closestSquare = dx * dx + dy * dy;
+		closestDistanceSquared = dx * dx + dy * dy;
 
 		foreach (var r in stepToReachSquare)
 		{
@@ -304,10 +304,10 @@ public class Route
 			{
 				dx = t.GridX() - target.GridX();
 				dy = t.GridY() - target.GridY();
-				int ts = dx * dx + dy * dy;
-				if (ts < closestSquare)
+				int distanceSquared = dx * dx + dy * dy;
+				if (distanceSquared < closestDistanceSquared)
 				{
-					closestSquare = ts;
+					closestDistanceSquared = distanceSquared;
 					closest = t;
 				}
 			}

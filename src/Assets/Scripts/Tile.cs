@@ -8,7 +8,7 @@ public class Tile : MonoBehaviour {
 	// ------------------------------- Public interface
 
 	public const int SizePx = 90;
-	private static float timeSinceLastSound = 0;
+	private static float lastSoundTime = 0;
 
 	public Level Level { get {return level;} }
 	public int GridX { get {return gridX;} }
@@ -525,7 +525,7 @@ public class Tile : MonoBehaviour {
 	}
 
 	private void PlayTileMoveSound () {
-		if (Time.fixedTime - timeSinceLastSound > 0.03f) {
+		if (Time.fixedTime - lastSoundTime > 0.03f) {
             switch (UnityEngine.Random.Range(0, 3)) {
                 case 0:
                     Global.Audio.PlaySfx(Global.Audio.sfxClick1, 1f);
@@ -537,7 +537,7 @@ public class Tile : MonoBehaviour {
                     Global.Audio.PlaySfx(Global.Audio.sfxClick3, 1f);
                     break;
             }
-			timeSinceLastSound = Time.fixedTime;
+			lastSoundTime = Time.fixedTime;
 		}
 	}
 

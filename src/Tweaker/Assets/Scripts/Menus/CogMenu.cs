@@ -165,9 +165,9 @@ public class CogMenu : MonoBehaviour {
     
     if (Global.Data.sfxEnabled) {
       if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Game") {
-        var level = FindObjectOfType<Sky>();
-        if (level != null) {
-          level.PlayAmbience();
+        var sky = FindObjectOfType<Sky>();
+        if (sky != null) {
+          sky.PlayAmbience();
         }
       }
     } else {
