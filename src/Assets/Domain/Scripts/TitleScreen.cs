@@ -25,7 +25,7 @@ public class TitleScreen : MonoBehaviour {
 
 		toy = GameObject.Find("toy").GetComponent<TitleToy>();
 		toy.Init(this);
-		dogs = new TitleDog[7];
+		dogs = new TitleDog[DoghouseData.TotalDogs];
 		dogs[0] = GameObject.Find("dog1").GetComponent<TitleDog>();
 		dogs[1] = GameObject.Find("dog2").GetComponent<TitleDog>();
 		dogs[2] = GameObject.Find("dog3").GetComponent<TitleDog>();
@@ -64,7 +64,7 @@ public class TitleScreen : MonoBehaviour {
 
 	public void OnClickRight() {
 		selectedToy += 1;
-		if (selectedToy >= (global::Toy.Type)7) {
+		if (selectedToy >= (global::Toy.Type)DoghouseData.TotalToys) {
 			selectedToy = global::Toy.Type.Bone;
 		}
 		UpdateToyGraphic();
