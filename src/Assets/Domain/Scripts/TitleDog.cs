@@ -166,8 +166,7 @@ public class TitleDog : MonoBehaviour {
 		}
 
 		if (holdingBone) {
-			AnimatorStateInfo animatorState2 = animator.GetCurrentAnimatorStateInfo(0);
-			Vector3 offset = Toy.BoneOffsetTrackingDogAnimation(type, toy.Type, animatorState2.IsName("Holding_Bone_Intro"), animatorState2.normalizedTime);
+			Vector3 offset = Toy.BoneOffsetTrackingDogAnimation(type, toy.Type, animatorState.IsName("Holding_Bone_Intro"), animatorState.normalizedTime);
 			toy.transform.position = transform.position + offset * 2;
 		}
 	}

@@ -162,7 +162,6 @@ public class LevelSelect : MonoBehaviour {
 			if (updateAllPositions) {
 				levelButton.Setup(this, levelNumber, pictureFrames[(levelNumber-1) % 5], pictureFrameLocked, levelSprites[levelNumber-1], OnClickButton);
 			}
-			Vector3 position = levelButton.transform.localPosition;
 			RectTransform rect = levelButton.GetComponent<RectTransform>();
 			rect.position = new Vector3((levelNumber - 1) * SPACING + scrollX, levelButton.Dragging ? -0.1f : levelButton.OffsetFromFailedTap(), rect.position.z);
 		}
